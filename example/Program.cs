@@ -88,14 +88,15 @@ public static class Program
         {
             GameObject door = new GameObject("Door_" + i);
             door.transform.position = new Vector3(i * 4, 0);
-            GameObject doorSprite = new GameObject("Sprite");
-            doorSprite.transform.parent = door.transform;
-            doorSprite.AddComponent<SpriteRenderer>();
             new GameObject("Door_" + i + "_Active").transform.position = new Vector3(i * 4, 2);
 
             TriggerableBlockController block = door.AddComponent<TriggerableBlockController>();
             block.activeSprite = new Sprite { name = "DoorOpen" };
             block.passiveSprite = new Sprite { name = "DoorClosed" };
+
+            GameObject doorSprite = new GameObject("Sprite");
+            doorSprite.transform.parent = door.transform;
+            doorSprite.AddComponent<SpriteRenderer>().sprite = block.passiveSprite;
 
             GameObject plate = new GameObject("Pushover_" + i);
             Animation animation = plate.AddComponent<Animation>();
@@ -123,7 +124,7 @@ public static class Program
         {
             GameObject door = GameObject.Find("Door_" + i);
             Animation plate = GameObject.Find("Pushover_" + i).GetComponent<Animation>();
-            Console.WriteLine("  Door_" + i + " at " + door.transform.position + ", " + door.transform.GetChild(0).gameObject.GetComponent<SpriteRenderer>().sprite?.name
+            Console.WriteLine("  Door_" + i + " at " + door.transform.position + ", " + door.transform.GetChild(0).gameObject.GetComponent<SpriteRenderer>().sprite.name
                 + "; Pushover_" + i + " plays " + plate.clip?.name);
         }
 

@@ -41,7 +41,6 @@ public static class PhotonNetwork
     public delegate void EventCallback(byte eventCode, object content, int senderId);
 
     public static string gameVersion;
-    public static bool connected;
     public static string playerName = string.Empty;
     public static Room room;
     public static EventCallback OnEventCall;
@@ -51,7 +50,6 @@ public static class PhotonNetwork
     public static bool ConnectUsingSettings(string version)
     {
         gameVersion = version;
-        connected = true;
         return true;
     }
 

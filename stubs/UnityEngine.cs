@@ -58,7 +58,7 @@ namespace UnityEngine
     public class GameObject : Object
     {
         public Transform transform;
-        public bool activeSelf = true;
+        public bool activeSelf { get; private set; } = true;
         private List<Component> components = new List<Component>();
 
         public GameObject(string name)

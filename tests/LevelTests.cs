@@ -27,7 +27,7 @@ public class LevelTests
     {
         GameObject door = GameObject.Find("Door_" + i);
         bool near = Vector3.Distance(door.transform.position, new Vector3(i * 4, opened ? 2 : 0)) < 0.25f;
-        return near + " " + door.transform.GetChild(0).gameObject.GetComponent<SpriteRenderer>().sprite?.name;
+        return near + " " + door.transform.GetChild(0).gameObject.GetComponent<SpriteRenderer>().sprite.name;
     }
 
     private static bool Plays(int i, string clip)
@@ -57,7 +57,7 @@ public class LevelTests
         Frames(60);
 
         Assert.Equal("True DoorOpen", Door(1, true));
-        Assert.Equal("True ", Door(2, false));
+        Assert.Equal("True DoorClosed", Door(2, false));
         Assert.True(Plays(1, "Pushed"));
         Assert.Equal(new[] { "3 1 Pushover_1" }, Sent());
 
@@ -81,7 +81,7 @@ public class LevelTests
         Frames(60);
 
         Assert.Equal("True DoorOpen", Door(2, true));
-        Assert.Equal("True ", Door(1, false));
+        Assert.Equal("True DoorClosed", Door(1, false));
         Assert.True(Plays(2, "Pushed"));
 
         Receive("Pushover_2", 0);
