@@ -54,8 +54,7 @@ namespace MoreMountains.CorgiEngine
             string id = leverName.Split('_')[1];
 
             return doors.Where(a => a.name.Split('_')[1] == id)
-                        .Select(a => a.GetComponent<TriggerableBlockController>())
-                        .ToList();
+                        .Select(a => a.GetComponent<TriggerableBlockController>());
         }
     }
 }
