@@ -16,6 +16,7 @@ public class GameUpdater : MonoBehaviour
 
     private float timePassed;
     private bool hasErrorMessageShown;
+    private bool hasDownloadFailed;
 
     private string UpdateFilePath = string.Empty;
     private string LevelsFolder = string.Empty;
@@ -68,7 +69,10 @@ public class GameUpdater : MonoBehaviour
                         progressBar.IncrementValue(increment);
                     }
 
-                    File.WriteAllText(UpdateFilePath, remoteData);
+                    if (!hasDownloadFailed)
+                    {
+                        File.WriteAllText(UpdateFilePath, remoteData);
+                    }
                 }
                 else
                 {
@@ -96,11 +100,14 @@ public class GameUpdater : MonoBehaviour
                     progressBar.IncrementValue(increment);
                 }
 
-                File.WriteAllText(UpdateFilePath, remoteData);
+                if (!hasDownloadFailed)
+                {
+                    File.WriteAllText(UpdateFilePath, remoteData);
+                }
             }
         }
 
-        foreach (string line in File.ReadAllLines(UpdateFilePath))
+        foreach (string line in File.Exists(UpdateFilePath) ? File.ReadAllLines(UpdateFilePath) : new string[0])
         {
             MultiplayerHandler.Instance.LevelFiles.Add(line.Split('|')[0]);
         }
@@ -128,6 +135,12 @@ public class GameUpdater : MonoBehaviour
 
         yield return www;
 
+        if (!string.IsNullOrEmpty(www.error))
+        {
+            hasDownloadFailed = true;
+            yield break;
+        }
+
         File.WriteAllBytes(targetPath, www.bytes);
     }
 
@@ -148,12 +161,13 @@ public class GameUpdater : MonoBehaviour
         if (File.Exists(UserGameDataFilePath))
         {
             // Deserialize
-            FileStream streamIn = File.Open(UserGameDataFilePath, FileMode.Open);
-            userData = (List<LevelData>)new BinaryFormatter { Binder = new UserDataBinder() }.Deserialize(streamIn);
-            streamIn.Close();
+            using (FileStream streamIn = File.Open(UserGameDataFilePath, FileMode.Open))
+            {
+                userData = (List<LevelData>)new BinaryFormatter { Binder = new UserDataBinder() }.Deserialize(streamIn);
+            }
 
             // Filter the list
-            if (userData.Count < MultiplayerHandler.Instance.LevelFiles.Count)
+            if (MultiplayerHandler.Instance.LevelFiles.Except(userData.Select(a => a.levelName)).Any())
             {
                 var userLevels = userData.Select(a => a.levelName);
 

@@ -140,7 +140,7 @@ public class PeerMessage
             // read synchronizable obstacle
             case 2:
                 {
-                    if (source.Length < 10)
+                    if (source.Length < 10 || source.Length < 10 + source[1])
                     {
                         break;
                     }
@@ -158,7 +158,7 @@ public class PeerMessage
             // read action event:
             case 3:
                 {
-                    if (source.Length < 3)
+                    if (source.Length < 3 || source.Length < 3 + source[1])
                     {
                         break;
                     }

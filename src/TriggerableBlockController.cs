@@ -56,7 +56,7 @@ public class TriggerableBlockController : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        if (isDoor && !isLastPositionActivated && isActivated)
+        if (isDoor && !isLastPositionActivated && isActivated && !(mustAnimate && shallOpen))
         {
             mustAnimate = true;
             shallOpen = true;
@@ -64,7 +64,7 @@ public class TriggerableBlockController : MonoBehaviour
             currMoveTime = 0;
         }
 
-        if (isDoor && isLastPositionActivated && !isActivated)
+        if (isDoor && isLastPositionActivated && !isActivated && !(mustAnimate && !shallOpen))
         {
             mustAnimate = true;
             shallOpen = false;

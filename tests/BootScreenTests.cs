@@ -96,6 +96,26 @@ public class BootScreenTests : IDisposable
         Boot();
 
         Assert.Equal(new[] { "Meadow 7 False", "Tower 0 False" }, Scores());
+
+        server.SetLevels("Meadow|1", "Caves|2");
+        Boot();
+
+        Assert.Equal(new[] { "Meadow 7 False", "Caves 0 False" }, Scores());
+    }
+
+    [Fact]
+    public void AFailedDownloadIsTriedAgainAtTheNextStart()
+    {
+        server.SetLevels("Meadow|1", "Caves|2");
+        File.Delete(Path.Combine(server.Root, "gameadmin", "gamefiles", "Caves"));
+        Boot();
+
+        Assert.False(File.Exists(Path.Combine(data, "levels", "Caves")));
+
+        server.SetLevels("Meadow|1", "Caves|2");
+        Boot();
+
+        Assert.Equal("map Caves", File.ReadAllText(Path.Combine(data, "levels", "Caves")));
     }
 
     [Fact]

@@ -22,11 +22,11 @@ public class LevelTests
         }
     }
 
-    // How far door i is from its marker (opened) or from where it began (closed), and its sprite
+    // Whether door i stands at its marker (opened) or where it began (closed), and its sprite
     private static string Door(int i, bool opened)
     {
         GameObject door = GameObject.Find("Door_" + i);
-        bool near = Vector3.Distance(door.transform.position, new Vector3(i * 4, opened ? 2 : 0)) < 0.25f;
+        bool near = Vector3.Distance(door.transform.position, new Vector3(i * 4, opened ? 2 : 0)) < 0.001f;
         return near + " " + door.transform.GetChild(0).gameObject.GetComponent<SpriteRenderer>().sprite.name;
     }
 
