@@ -25,28 +25,28 @@ public class PhotonHelper
 
     public bool JoinRandomRoom(int level)
     {
-        Hashtable test = new Hashtable() 
+        Hashtable expectedProperties = new Hashtable() 
         {
             {"l", level}
         };
-        return PhotonNetwork.JoinRandomRoom(test, 2);
+        return PhotonNetwork.JoinRandomRoom(expectedProperties, 2);
     }
 
     public bool CreateRoom(int level)
     {
-        RoomOptions t = new RoomOptions()
+        RoomOptions roomOptions = new RoomOptions()
         {
             maxPlayers = 2,
             isVisible = true
             
         };
-        t.customRoomProperties = new Hashtable() 
+        roomOptions.customRoomProperties = new Hashtable() 
         {
             {"l", level}
         };
-        t.customRoomPropertiesForLobby = new string[] { "l" };
+        roomOptions.customRoomPropertiesForLobby = new string[] { "l" };
 
-        return PhotonNetwork.CreateRoom(string.Empty, t, TypedLobby.Default);
+        return PhotonNetwork.CreateRoom(string.Empty, roomOptions, TypedLobby.Default);
     }
 
     private void ProcessAuthentication(bool success)
