@@ -90,14 +90,14 @@ public class PeerMessage
         if (this.messageType == 3)
         {
             _array.Add((byte)(actionArray.Length));
-            _array.Add((byte)(actionMessage.messagetype));
+            _array.Add(actionMessage.messagetype);
             _array.AddRange(actionArray);
         }
 
         if (this.messageType == 4)
         {
-            _array.Add((byte)(levelMessage.messagetype));
-            _array.Add((byte)(levelMessage.message));
+            _array.Add(levelMessage.messagetype);
+            _array.Add(levelMessage.message);
         }
 
         return _array.ToArray();

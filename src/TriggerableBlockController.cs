@@ -33,8 +33,7 @@ public class TriggerableBlockController : MonoBehaviour
     {
         if (isDoor)
         {
-            string[] splitName = name.Split('_');
-            string id = splitName[1];
+            string id = name.Split('_')[1];
 
             GameObject goActive = GameObject.Find("Door_" + id + "_Active");
 
