@@ -167,23 +167,18 @@ public class GameUpdater : MonoBehaviour
             }
 
             // Filter the list
-            if (MultiplayerHandler.Instance.LevelFiles.Except(userData.Select(a => a.levelName)).Any())
+            var userLevels = userData.Select(a => a.levelName);
+
+            var newLevels = MultiplayerHandler.Instance.LevelFiles
+                                        .Except(userLevels);
+
+            foreach (string levelName in newLevels)
             {
-                var userLevels = userData.Select(a => a.levelName);
-
-                var newLevels = MultiplayerHandler.Instance.LevelFiles
-                                            .Except(userLevels);
-
-                foreach (string levelName in newLevels)
-                {
-                    userData.Add(new LevelData { levelName = levelName, isCompleted = false });
-                }
+                userData.Add(new LevelData { levelName = levelName, isCompleted = false });
             }
 
             if (userData.Count > MultiplayerHandler.Instance.LevelFiles.Count)
             {
-                var userLevels = userData.Select(a => a.levelName);
-
                 var levelsToRemove = userLevels.Except(MultiplayerHandler.Instance.LevelFiles).ToList();
 
                 foreach (string levelToRemove in levelsToRemove)
